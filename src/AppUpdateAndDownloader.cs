@@ -323,7 +323,7 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
             }
             if (OnProgress != null)
             {
-                OnProgress(1.0f / (float)file.Length);
+                OnProgress((i + 1) / (float)files.Length);
             }
         }
 
