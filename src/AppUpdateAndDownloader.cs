@@ -706,6 +706,7 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
 
     IEnumerator UnZip(string localfile, string dataPath)
     {
+        System.IO.Compression.ZipFile.ExtractToDirectory(localfile, dataPath, true);
         yield return new WaitForEndOfFrame();
     }
 
