@@ -702,6 +702,7 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
         CancelDownload();
         _currentSonApp = sonAppName;
         _currentVersion = version;
+        StartCoroutine(DownloadNextApp());
     }
 
     IEnumerator UnZip(string localfile, string dataPath)
@@ -721,6 +722,28 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
                 OnFail(_currentSonApp);
             }
             yield break;
+        }
+        yield return CheckURL();
+
+        string zipFile = Application.persistentDataPath + "/" + _currentSonApp + ".zip";
+        yield return _DownLoad(_currentSonApp + ".zip", zipFile, (obj) => {
+            if (OnProgress != null)
+            {
+                OnProgress(obj);
+            }
+        }, null, null, true);
+        if (_isError)
+        {
+            if (OnFail != null)
+            {
+                OnFail(_currentSonApp);
+            }
+            yield break;
+        }
+        yield return UnZip(zipFile, Application.persistentDataPath);
+        if (OnComplete != null)
+        {
+            OnComplete(_currentSonApp);
         }
     }
 

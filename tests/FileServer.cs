@@ -88,9 +88,9 @@ sealed class FileServer : IDisposable
     }
 
     /// <summary>
-    /// Puts an app's files ("path=content") for a version, their list and the probe "app.zip.txt".
+    /// Puts an app's files ("path=content") for a version, their list and the probe "app.zip.txt"; returns the list.
     /// </summary>
-    public void Publish(string app, int version, params string[] files)
+    public string Publish(string app, int version, params string[] files)
     {
         StringBuilder list = new StringBuilder();
         foreach (string file in files)
@@ -101,6 +101,7 @@ sealed class FileServer : IDisposable
         }
         Put(version + "/" + app + ".txt", Encoding.UTF8.GetBytes(list.ToString()));
         Put(version + "/" + app + ".zip.txt", Encoding.UTF8.GetBytes("probe"));
+        return list.ToString();
     }
 
     /// <summary>
