@@ -129,5 +129,6 @@ sealed class FileServer : IDisposable
     public void Dispose()
     {
         _listener.Close();
+        Directory.Delete(_root, true);
     }
 }
