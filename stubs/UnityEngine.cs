@@ -77,18 +77,14 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Thread.Sleep(5);
-            foreach (Coroutine c in s_coroutines.ToArray())
+            foreach (bool endOfFrame in new bool[] { false, true })
             {
-                if (!(c.wait is WaitForEndOfFrame))
+                foreach (Coroutine c in s_coroutines.ToArray())
                 {
-                    c.Step();
-                }
-            }
-            foreach (Coroutine c in s_coroutines.ToArray())
-            {
-                if (c.wait is WaitForEndOfFrame)
-                {
-                    c.Step();
+                    if ((c.wait is WaitForEndOfFrame) == endOfFrame)
+                    {
+                        c.Step();
+                    }
                 }
             }
         }
