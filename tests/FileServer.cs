@@ -92,16 +92,10 @@ sealed class FileServer : IDisposable
     /// </summary>
     public string Publish(string app, int version, params string[] files)
     {
-        StringBuilder list = new StringBuilder();
-        foreach (string file in files)
-        {
-            string[] pc = file.Split('=');
-            Put(version + "/" + pc[0], Encoding.UTF8.GetBytes(pc[1]));
-            list.Append(pc[0] + "|" + Host.Md5(pc[1]) + "\n");
-        }
-        Put(version + "/" + app + ".txt", Encoding.UTF8.GetBytes(list.ToString()));
+        string list = Host.Lay(files, (path, content) => Put(version + "/" + path, Encoding.UTF8.GetBytes(content)));
+        Put(version + "/" + app + ".txt", Encoding.UTF8.GetBytes(list));
         Put(version + "/" + app + ".zip.txt", Encoding.UTF8.GetBytes("probe"));
-        return list.ToString();
+        return list;
     }
 
     /// <summary>
@@ -112,14 +106,13 @@ sealed class FileServer : IDisposable
         MemoryStream stream = new MemoryStream();
         using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
         {
-            foreach (string file in files)
+            Host.Lay(files, (path, content) =>
             {
-                string[] pc = file.Split('=');
-                using (StreamWriter writer = new StreamWriter(zip.CreateEntry(pc[0]).Open()))
+                using (StreamWriter writer = new StreamWriter(zip.CreateEntry(path).Open()))
                 {
-                    writer.Write(pc[1]);
+                    writer.Write(content);
                 }
-            }
+            });
         }
         byte[] data = stream.ToArray();
         Put(path, data);

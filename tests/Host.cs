@@ -59,6 +59,21 @@ static class Host
         return File.Exists(file) ? File.ReadAllText(file) : null;
     }
 
+    /// <summary>
+    /// Lays out files ("path=content") through put and returns their list, lines "path|md5".
+    /// </summary>
+    public static string Lay(string[] files, Action<string, string> put)
+    {
+        StringBuilder list = new StringBuilder();
+        foreach (string file in files)
+        {
+            string[] pc = file.Split('=');
+            put(pc[0], pc[1]);
+            list.Append(pc[0] + "|" + Md5(pc[1]) + "\n");
+        }
+        return list.ToString();
+    }
+
     public static string Md5(string content)
     {
         return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(content)));

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -10,19 +9,13 @@ public class InitGameTests
     /// </summary>
     static string Ship(params string[] files)
     {
-        StringBuilder list = new StringBuilder();
-        foreach (string file in files)
-        {
-            string[] pc = file.Split('=');
-            Host.Write(Application.streamingAssetsPath, pc[0], pc[1]);
-            list.Append(pc[0] + "|" + Host.Md5(pc[1]) + "\n");
-        }
+        string list = Host.Lay(files, (path, content) => Host.Write(Application.streamingAssetsPath, path, content));
         foreach (string bundle in "lua lua_cjson lua_comm lua_jit lua_lpeg lua_misc lua_protobuf lua_socket lua_system lua_system_injection lua_system_reflection lua_unityengine".Split(' '))
         {
             Host.Write(Application.streamingAssetsPath, "lua/" + bundle + ".unity3d", bundle);
         }
-        Host.Write(Application.streamingAssetsPath, "mainapp.txt", list.ToString());
-        return list.ToString();
+        Host.Write(Application.streamingAssetsPath, "mainapp.txt", list);
+        return list;
     }
 
     [Fact]
