@@ -382,6 +382,7 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
             if (www.isDone) {
                 File.WriteAllBytes (desFile, www.bytes);
             }
+            www.Dispose();
             yield return 0;
         }
         else
