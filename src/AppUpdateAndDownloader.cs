@@ -100,7 +100,7 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
 
             _currentVersion = 1;
             _currRemote = new RemoteConfig();
-            ConfigUrls[] urls = new ConfigUrls[0] { };
+            ConfigUrls[] urls;
             if (PluginManager.Instance.internalSDk.isInCN())
             {
                 urls = new ConfigUrls[] { new ConfigUrls("http://res-cn.example/", "/", string.Empty) };
