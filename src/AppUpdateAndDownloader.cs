@@ -301,24 +301,24 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
             {
                 continue;
             }
-            string[] fs = file.Split ('|');
+            string[] keyValue = file.Split ('|');
             bool canCopy = true;
             
-            string u = Application.persistentDataPath + "/" + fs[0];
-            if (File.Exists (u)) {
-                string localMd5 = Util.md5file (u);
-                if (fs [1].Equals (localMd5)) {
+            string localfile = Application.persistentDataPath + "/" + keyValue[0];
+            if (File.Exists (localfile)) {
+                string localMd5 = Util.md5file (localfile);
+                if (keyValue [1].Equals (localMd5)) {
                     canCopy = false;
                     yield return new WaitForEndOfFrame ();
                 } else {
-                    File.Delete (u);
+                    File.Delete (localfile);
                 }
             }
             if (canCopy) {
                 if (Application.platform == RuntimePlatform.Android) {
-                    yield return StartCoroutine (CopyFile (ResManager.streamingAssetPath + fs [0], Application.persistentDataPath + "/" + fs [0]));
+                    yield return StartCoroutine (CopyFile (ResManager.streamingAssetPath + keyValue [0], Application.persistentDataPath + "/" + keyValue [0]));
                 }else{
-                    yield return StartCoroutine (CopyFile (Application.streamingAssetsPath + "/" + fs [0], Application.persistentDataPath + "/" + fs [0]));
+                    yield return StartCoroutine (CopyFile (Application.streamingAssetsPath + "/" + keyValue [0], Application.persistentDataPath + "/" + keyValue [0]));
                 }
             }
             if (OnProgress != null)
