@@ -554,7 +554,7 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
 
 
         System.Array.Reverse(files);
-        List<string> _updateFiles = new List<string>();
+        List<string> updateFiles = new List<string>();
         bool haveUpdate = false;
         if (files != null && files.Length > 0)
         {
@@ -574,7 +574,7 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
                 string localfile = (dataPath + f).Trim();
                 if (!IsInsideFolder(localfile, dataPath))
                     continue;
-                _updateFiles.Add(localfile);
+                updateFiles.Add(localfile);
                 string path = Path.GetDirectoryName(localfile);
                 if (!Directory.Exists(path))
                 {
@@ -655,9 +655,9 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
 
         //下载完成
         yield return new WaitForEndOfFrame();
-        for (int i = 0; i < _updateFiles.Count; i++)
+        for (int i = 0; i < updateFiles.Count; i++)
         {
-            string f = _updateFiles[i];
+            string f = updateFiles[i];
             if (File.Exists(f + "_"))
             {
                 if (File.Exists(f))
@@ -668,8 +668,8 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
             }
         }
         yield return new WaitForEndOfFrame();
-        _updateFiles.Clear();
-        _updateFiles = null;
+        updateFiles.Clear();
+        updateFiles = null;
         yield return new WaitForEndOfFrame();
         File.WriteAllLines(localConfig, files);
         oldFileKV.Clear();
