@@ -526,9 +526,7 @@ public sealed class AppUpdateAndDownloader: MonoBehaviour
                 if (_currentSonApp == MAINAPP)
                 { //我们只要下载ZIP文件
                     PluginManager.Instance.analyticsPlugin.SendEvent("update_start", dic);
-                    WebURL.Length = 0;
-                    WebURL.Append("update.zip");
-                    string updateUrl = WebURL.ToString();
+                    string updateUrl = "update.zip";
                     string updateFile = dataPath + "update.zip";
                     Debug.Log("AppUpdateAndDownload>> 更新:" + updateUrl +"  - "+ updateFile);
                     yield return _DownLoad(updateUrl, updateFile, (obj) => {
